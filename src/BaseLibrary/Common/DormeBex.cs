@@ -150,10 +150,9 @@ namespace BaseLibrary.Common
             double max;
             double.TryParse(aa[1], out max);
 
-            // GetHashCode can be negative, so this ratio lies roughly in -1..1, not 0..1; with
-            // "0/10" a negative hash gives a result below 0. String hashes may differ between
-            // processes or runtimes, so the value is only stable within one run.
-            var hash_value = (double)s.GetHashCode() / int.MaxValue;
+            // The sign bit is masked off so the ratio lies in 0..1. String hashes may differ
+            // between processes or runtimes, so the value is only stable within one run.
+            var hash_value = (double)(s.GetHashCode() & int.MaxValue) / int.MaxValue;
 
             return min + (max - min) * hash_value;
         }

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Linq;
+using CustomMediaTool3;
+using Xunit;
+
+namespace MediaTools.Tests
+{
+    public class MediaInfoTests
+    {
+        [Fact]
+        public void CloneLeavesTheOriginalsListsAlone()
+        {
+            var original = new MediaInfo
+            {
+                Lang = "en",
+                InkDuty = new List<int?> { 60, 80, 100 },
+                NameList = new List<MediaName> { new MediaName { Lang = "en", Name = "Plain" }, new MediaName { Lang = "prn", Name = "Plain" } },
+            };
+            var copy = (MediaInfo)original.Clone();
+            copy.InkDuty[1] = 50;
+            copy.Name = "Mine";
+            copy.NameList[1].Name = "Mine";
+            copy.NameList.Add(new MediaName { Lang = "ja", Name = "Mine" });
+
+            Assert.Equal(new int?[] { 60, 80, 100 }, original.InkDuty);
+            Assert.Equal(new[] { "Plain", "Plain" }, original.NameList.Select(n => n.Name));
+            Assert.Equal("Plain", original.Name);
+            Assert.Equal("Mine", copy.Name);
+        }
+
+        [Fact]
+        public void UnusedNumberSortsAfterUsedOnes()
+        {
+            var sorted = new[] { -1, 3, 1, -1, 2 }.OrderBy(x => x, new EmptyStringsAreLast());
+
+            Assert.Equal(new[] { 1, 2, 3, -1, -1 }, sorted);
+        }
+    }
+}
