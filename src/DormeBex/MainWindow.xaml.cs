@@ -1,3 +1,4 @@
+using BaseLibrary.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -565,6 +566,7 @@ namespace DormeBex
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
+            Export();
         }
 
         private bool Export()

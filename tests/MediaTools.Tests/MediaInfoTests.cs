@@ -29,6 +29,23 @@ namespace MediaTools.Tests
         }
 
         [Fact]
+        public void DormeBexCloneLeavesTheOriginalAlone()
+        {
+            var original = new DormeBex.MediaInfo { FirmID = 10, BaseMediaID = 10, Name = "Plain", InkDuty = 5, MediaType = BaseLibrary.Common.MediaType.BaseMedia };
+            var copy = (DormeBex.MediaInfo)original.Clone();
+            copy.FirmID = 880;
+            copy.Name = "Mine";
+            copy.InkDuty = 3;
+            copy.MediaType = BaseLibrary.Common.MediaType.UserMedia;
+
+            Assert.Equal(10, original.FirmID);
+            Assert.Equal("Plain", original.Name);
+            Assert.Equal(5, original.InkDuty);
+            Assert.True(original.IsBaseMedia);
+            Assert.False(copy.IsBaseMedia);
+        }
+
+        [Fact]
         public void UnusedNumberSortsAfterUsedOnes()
         {
             var sorted = new[] { -1, 3, 1, -1, 2 }.OrderBy(x => x, new EmptyStringsAreLast());
