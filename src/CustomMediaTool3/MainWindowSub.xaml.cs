@@ -168,6 +168,12 @@ namespace CustomMediaTool3
         }
         private void cmbPrinterModels_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The first selection comes from binding CurrentModel when the window opens; it is no
+            // model change, and the file that InitialLoading opened (the /d file) stays.
+            if (e.RemovedItems.Count == 0)
+            {
+                return;
+            }
             // Every model change starts a new file, with no confirmation.
             App.Current.Model.NewFile();
         }
