@@ -69,7 +69,7 @@ namespace DormeBex
                 // The output ended without End, so the helper failed.
                 this.Fail();
             }
-            else if (this.regexMaxValue.IsMatch(line) && int.TryParse(this.regexMaxValue.Match(line).Groups[1].Value, out max))
+            else if (int.TryParse(this.regexMaxValue.Match(line).Groups[1].Value, out max))
             {
                 this.MyMarquee.Maximum = max;
             }
