@@ -179,7 +179,7 @@ namespace CustomMediaTool3
         }
 
         /// <summary>
-        /// 表示言語(Lang)の名前
+        /// 表示言語(Lang)の名前。設定すると全言語の名前になる(プリンタ名 "prn" は11文字まで)
         /// </summary>
         public string Name
         {
@@ -190,14 +190,13 @@ namespace CustomMediaTool3
             }
             set
             {
-                var entry = this.NameList.FirstOrDefault(n => n.Lang == this.Lang);
-                if (entry == null)
+                if (!this.NameList.Any(n => n.Lang == this.Lang))
                 {
-                    this.NameList.Add(new MediaName() { Lang = this.Lang, Name = value });
+                    this.NameList.Add(new MediaName() { Lang = this.Lang });
                 }
-                else
+                foreach (var n in this.NameList)
                 {
-                    entry.Name = value;
+                    n.Name = (n.Lang == "prn" && value != null && value.Length > 11) ? value.Substring(0, 11) : value;
                 }
                 this.OnPropertyChanged("Name");
             }

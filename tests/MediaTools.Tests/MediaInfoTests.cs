@@ -29,6 +29,20 @@ namespace MediaTools.Tests
         }
 
         [Fact]
+        public void TypedNameBecomesEveryLanguagesNameAndAPrinterNameOfElevenCharacters()
+        {
+            var media = new MediaInfo
+            {
+                Lang = "fr",
+                NameList = new List<MediaName> { new MediaName { Lang = "en", Name = "Plain Paper" }, new MediaName { Lang = "ja", Name = "普通紙" }, new MediaName { Lang = "prn", Name = "Plain" } },
+            };
+            media.Name = "My Glossy Paper";
+
+            Assert.Equal(new[] { "en", "ja", "prn", "fr" }, media.NameList.Select(n => n.Lang));
+            Assert.Equal(new[] { "My Glossy Paper", "My Glossy Paper", "My Glossy P", "My Glossy Paper" }, media.NameList.Select(n => n.Name));
+        }
+
+        [Fact]
         public void DormeBexCloneLeavesTheOriginalAlone()
         {
             var original = new DormeBex.MediaInfo { FirmID = 10, BaseMediaID = 10, Name = "Plain", InkDuty = 5, MediaType = BaseLibrary.Common.MediaType.BaseMedia };
