@@ -107,7 +107,7 @@ namespace CustomMediaTool3
             // next to the executable.
             double height = (pType >= 1) ? 8 : 3.5;
             string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resource\\" + App.Current.Model.CurrentModel.ToString() + "\\pattern\\");
-            string file = height.ToString() + '\\' + media.BaseMediaID.ToString() + ".prn";
+            string file = height.ToString(System.Globalization.CultureInfo.InvariantCulture) + '\\' + media.BaseMediaID.ToString() + ".prn";
             path = path + file;
             if (!File.Exists(path))
             {
