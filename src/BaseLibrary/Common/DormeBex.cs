@@ -364,9 +364,9 @@ namespace BaseLibrary.Common
             // Selects the 60-degree sector; the modulo maps a hue of exactly 360 back to sector 0.
             // A negative hue gives a negative sector and reaches the default throw.
             int Hi = (int)(Hue / 60d) % 6;
-            // Fractional position inside the sector; for example hue 90 gives sector 1 and f =
-            // 0.5.
-            float f = Hue / 60 - Hi;
+            // Fractional position inside the sector, taken before the modulo so that hue 360
+            // gives f = 0 in sector 0; for example hue 90 gives sector 1 and f = 0.5.
+            float f = Hue / 60 - (int)(Hue / 60d);
             float p = Value * (1 - Saturation);
             float q = Value * (1 - f * Saturation);
             float t = Value * (1 - (1 - f) * Saturation);
