@@ -163,6 +163,9 @@ namespace CustomMediaTool3
                     return new ValidationResult(false, "input value should be a string");
                 if (!UserMediaRegex.IsMatch(str))
                     return new ValidationResult(false, "input value should be a string");
+                // A MaxLength left at 0 sets no limit.
+                if (MaxLength > 0 && str.Length > MaxLength)
+                    return new ValidationResult(false, "input value is too long");
                 return ValidationResult.ValidResult;
             }
         }

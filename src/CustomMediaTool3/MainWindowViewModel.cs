@@ -855,6 +855,7 @@ namespace CustomMediaTool3
                 {
                     MessageBox.Show(Properties.Resources.Str_Msg_ErrorSave, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                     this.StatusBarMsg = Properties.Resources.Str_Msg_ErrorSave;
+                    return;
                 }
             }
 
@@ -1075,7 +1076,7 @@ namespace CustomMediaTool3
             string name = (parameter[1] == System.Windows.DependencyProperty.UnsetValue ? media.Name : (string)parameter[1]);
             // A slider value arrives as a double and is truncated to an int to become the Normal
             // ink duty.
-            int? commonchage = (parameter[2] == System.Windows.DependencyProperty.UnsetValue ? media.InkDuty[1] : (int)(double)parameter[2]);
+            int? commonchage = (parameter[2] == System.Windows.DependencyProperty.UnsetValue ? media.InkDuty.ElementAtOrDefault(1) : (int)(double)parameter[2]);
 
             // UserMediaの登録制限
             if (AllMedias.Count(x => x.MediaType == MediaType.UserMedia) >= App.Current.UserDefinePaperMax)
@@ -1105,6 +1106,12 @@ namespace CustomMediaTool3
             removeitem.BaseMediaID = media.BaseMediaID;
             removeitem.FirmID = added;
             removeitem.UINumber = removed;
+            // A base medium that Apply left without ink duty gives the copy 0, 0, 0 first, as a
+            // loaded medium without InkDuty gets.
+            if (removeitem.InkDuty.Count == 0)
+            {
+                removeitem.InkDuty.AddRange(new int?[] { 0, 0, 0 });
+            }
             removeitem.InkDuty[1] = commonchage;
             removeitem.Name = name;
             removeitem.IsEnabled = true;
@@ -1212,11 +1219,6 @@ namespace CustomMediaTool3
             {
                 return false;
             }
-            // The parent of the UI culture gives the neutral language, for example "ja" for
-            // "ja-JP", and that is tried first as the MediaName key. If that key is missing, the
-            // app culture with '_' in place of '-' is tried, and then "en". The choice carries
-            // over to the next item, because culture is not reset inside the loop.
-            var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.Parent.Name;
             string dirpath = Path.GetDirectoryName(srcpath);
             PList dotpaper = new PList();
             try
@@ -1251,13 +1253,25 @@ namespace CustomMediaTool3
                 return false;
             }
             header.FormatVersion = format;
+            // A definition without media, or with a non-numeric media key, is a load error.
+            if (!dotpaper.ContainsKey("MediaDefinition"))
+            {
+                return false;
+            }
             PList mediadefinition = (PList)dotpaper["MediaDefinition"];
             foreach (string key in mediadefinition.Keys)
             {
+                // The parent of the UI culture gives the neutral language, for example "ja" for
+                // "ja-JP", and that is tried first as the MediaName key. If that key is missing,
+                // the app culture with '_' in place of '-' is tried, and then "en". The choice is
+                // made afresh for each item.
+                var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.Parent.Name;
                 PList item = (PList)mediadefinition[key];
-                // A non-numeric key throws here. This is not caught, so the exception reaches the
-                // caller.
-                int FirmID = int.Parse(key);
+                int FirmID;
+                if (!int.TryParse(key, out FirmID))
+                {
+                    return false;
+                }
                 int UINumber = App.Current.UnUseItemNum;
                 if (item.ContainsKey("UINumber"))
                 {
@@ -1507,15 +1521,16 @@ namespace CustomMediaTool3
         /// </summary>
         private bool OpenFile(string srcpath,bool bAutoModelSelect = true)
         {
-            // The whole temp folder is wiped before extraction so files left by a previously
-            // opened package cannot be mistaken for part of this one. Entries are extracted by
-            // file name only, so any folder structure inside the archive is flattened into
-            // TempPath and a later entry with the same name overwrites an earlier one.
-            if (Directory.Exists(this.TempPath))
+            // The package is extracted into a folder of its own, wiped first so files left by an
+            // earlier open cannot be mistaken for part of this one. Folder entries are skipped,
+            // and the rest are extracted by file name only, so any folder structure inside the
+            // archive is flattened and a later entry with the same name overwrites an earlier one.
+            var openPath = this.TempPath.TrimEnd('\\') + "Open\\";
+            if (Directory.Exists(openPath))
             {
-                Directory.Delete(this.TempPath, true);
+                Directory.Delete(openPath, true);
             }
-            Directory.CreateDirectory(this.TempPath);
+            Directory.CreateDirectory(openPath);
             var status = false;
             try
             {
@@ -1523,7 +1538,11 @@ namespace CustomMediaTool3
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        entry.ExtractToFile(this.TempPath + entry.Name, true);
+                        if (entry.Name.Length == 0)
+                        {
+                            continue;
+                        }
+                        entry.ExtractToFile(openPath + entry.Name, true);
                         // A package counts as readable only if some entry is named exactly
                         // PaperDefinition.xml; an archive that opens but lacks it returns false.
                         if (entry.Name == this.PaperDefinitionFileName)
@@ -1544,7 +1563,7 @@ namespace CustomMediaTool3
             var datagrid = new DispatchObservableCollection<MediaInfo>();
             Header header = new Header();
 
-            if (!this.LoadMediaList(this.PaperDefinitionPath, ref datagrid, ref header))
+            if (!this.LoadMediaList(openPath + this.PaperDefinitionFileName, ref datagrid, ref header))
             {
                 return false;
             }
@@ -1570,7 +1589,17 @@ namespace CustomMediaTool3
                 return false;
             }
             // State is replaced only after every check has passed, so a failed open leaves the
-            // previous list, versions and DeviceID untouched.
+            // previous list, versions, DeviceID and the files in TempPath untouched. Then the
+            // extracted files replace those in TempPath, and the profile paths follow them.
+            if (Directory.Exists(this.TempPath))
+            {
+                Directory.Delete(this.TempPath, true);
+            }
+            Directory.CreateDirectory(this.TempPath);
+            foreach (var file in Directory.GetFiles(openPath))
+            {
+                File.Copy(file, this.TempPath + Path.GetFileName(file), true);
+            }
             this.DotPaperFilePath = srcpath;
             this.MediaVersion = header.MediaVersion;
             this.FormatVersions.Clear();
@@ -1586,6 +1615,7 @@ namespace CustomMediaTool3
             allMedias.Clear();
             foreach (MediaInfo media in datagrid)
             {
+                media.IccProfilePath = media.IccProfilePath.Replace(openPath, this.TempPath);
                 allMedias.Add(media);
             }
             return true;
@@ -1615,9 +1645,10 @@ namespace CustomMediaTool3
                 File.Copy(this.TmpPaperDefFilePath, tmpPaperDefFilePathDest);
                 // Profiles are copied by file name into one flat folder, so two different profiles
                 // with the same file name end up as one file in the package, and the last one
-                // copied wins. Any copy failure, such as a missing profile, lands in the catch
-                // below and returns false.
-                foreach(var srcpath in AllMedias.Select(x => x.IccProfilePath).ToList().Distinct())
+                // copied wins. A medium without a profile (no file name) has nothing to copy. Any
+                // copy failure, such as a missing profile, lands in the catch below and returns
+                // false.
+                foreach(var srcpath in AllMedias.Select(x => x.IccProfilePath).Where(x => !string.IsNullOrEmpty(Path.GetFileName(x))).ToList().Distinct())
                 {
                     File.Copy(srcpath, workdir + "\\" + Path.GetFileName(srcpath),true);
                 }

@@ -41,8 +41,8 @@ namespace CustomMediaTool3
         }
 
         /// <summary>
-        /// Starts true, so the dialog cannot close until the helper prints End or a start or parse
-        /// error occurs.
+        /// Starts true, so the dialog cannot close until the helper prints End, its output ends, or
+        /// a start or parse error occurs.
         /// </summary>
         bool processing = true;
 
@@ -202,7 +202,16 @@ namespace CustomMediaTool3
             try
             {
                 var str = e.Data;
-                if (str == null) return;
+                if (str == null)
+                {
+                    // The output ended; without an End line before it, the helper failed.
+                    if (Processing)
+                    {
+                        MessageBox.Show(Properties.Resources.Str_Msg_ErrorProcess, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+                        Processing = false;
+                    }
+                    return;
+                }
 
                 if (regexMaxValue.IsMatch(str))
                 {
@@ -283,9 +292,12 @@ namespace CustomMediaTool3
             {
                 if (Process != null)
                 {
-                    // Kill throws InvalidOperationException if the helper has already exited, and
-                    // the catch below swallows it.
-                    Process.Kill();
+                    // A helper that has already exited is not killed, so it is still closed and
+                    // disposed.
+                    if (!Process.HasExited)
+                    {
+                        Process.Kill();
+                    }
                     Process.Close();
                     Process.Dispose();
                 }
