@@ -305,14 +305,15 @@ namespace DormeBex
 
         private bool OpenFile(string srcpath)
         {
-            // TempPath is emptied first so files from an earlier package do not mix with this one.
-            // A failed delete is ignored.
-            if (Directory.Exists(TempPath))
+            // The package is extracted into a folder of its own, emptied first so files from an
+            // earlier package do not mix with this one. A failed delete is ignored.
+            string openPath = TempPath.TrimEnd('\\') + @"Open\";
+            if (Directory.Exists(openPath))
             {
-                try { Directory.Delete(TempPath, true); }
+                try { Directory.Delete(openPath, true); }
                 catch { }
             }
-            Directory.CreateDirectory(TempPath);
+            Directory.CreateDirectory(openPath);
 
             bool match = false;
             try
@@ -321,9 +322,12 @@ namespace DormeBex
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        // Entries are extracted by file name only, so folder structure inside the
-                        // archive is flattened. Files with the same name overwrite each other.
-                        entry.ExtractToFile(TempPath + entry.Name, true);
+                        // Folder entries are skipped. Entries are extracted by file name only, so
+                        // folder structure inside the archive is flattened. Files with the same
+                        // name overwrite each other.
+                        if (entry.Name.Length == 0)
+                            continue;
+                        entry.ExtractToFile(openPath + entry.Name, true);
                         if (entry.Name == PaperDefinitionFileName)
                             match = true;
                     }
@@ -342,10 +346,20 @@ namespace DormeBex
             // read xml file
             string mversion = "";
             var medialist = new ObservableCollection<MediaInfo>();
-            if (!LoadMediaList(PaperDefinitionPath, ref medialist, ref mversion))
+            if (!LoadMediaList(openPath + PaperDefinitionFileName, ref medialist, ref mversion))
             {
                 return false;
             }
+            // Only a package that loaded replaces the files in TempPath, so a failed import leaves
+            // the current package's files with its list. A failed delete is ignored.
+            if (Directory.Exists(TempPath))
+            {
+                try { Directory.Delete(TempPath, true); }
+                catch { }
+            }
+            Directory.CreateDirectory(TempPath);
+            foreach (string file in Directory.GetFiles(openPath))
+                File.Copy(file, TempPath + Path.GetFileName(file), true);
             AllMedias = medialist;
             BaseMedias = new ObservableCollection<MediaInfo>(AllMedias.Where(x => x.IsBaseMedia));
             DisplayMedias = new ObservableCollection<MediaInfo>(AllMedias.Where(x => !x.IsBaseMedia));
@@ -401,8 +415,9 @@ namespace DormeBex
                 else
                 {
                     // A new user entry starts as a copy of its base paper's full definition, found
-                    // through BaseMediaID.
+                    // through BaseMediaID, which it keeps as its own BaseMediaID.
                     mediaDict.Add(key, bakMedias[media.BaseMediaID.ToString("00")].Clone());
+                    mediaDict[key]["BaseMediaID"] = media.BaseMediaID.ToString("00");
                 }
                 PList mediacell = mediaDict[key];
                 mediacell["UINumber"] = lastUINum++;
@@ -453,10 +468,9 @@ namespace DormeBex
                 return;
 
             PList plist = new PList();
-            MargeMedia(PaperDefinitionPath, DisplayMedias, ref plist);
-            // A definition that failed to load has no DeviceID. This check is what stops the
-            // apply, because the result of MargeMedia is not used.
-            if(!plist.ContainsKey("DeviceID"))
+            // A definition that failed to load or has no media, or one without a DeviceID, stops
+            // the apply.
+            if(!MargeMedia(PaperDefinitionPath, DisplayMedias, ref plist) || !plist.ContainsKey("DeviceID"))
             {
                 MessageBox.Show(this, Properties.Resources.Str_Msg_ErrorProcess, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -584,6 +598,7 @@ namespace DormeBex
             {
                 string msg1 = string.Format(Properties.Resources.Str_Msg_ErrorMainte, Properties.Resources.Str_Media_File, Properties.Resources.Str_Com_Create);
                 MessageBox.Show(this, msg1, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+                return false;
             }
             if (File.Exists(PaperDefinitionPath))
                 File.Delete(PaperDefinitionPath);
@@ -609,7 +624,8 @@ namespace DormeBex
         public bool ReWriteMediaList(string srcpath, string dstpath, ObservableCollection<MediaInfo> mediainfolist)
         {
             PList plist = new PList();
-            MargeMedia(srcpath, mediainfolist, ref plist);
+            if (!MargeMedia(srcpath, mediainfolist, ref plist))
+                return false;
             plist.Save(dstpath);
             return true;
         }
@@ -788,6 +804,12 @@ namespace DormeBex
                     return new ValidationResult(false, "input value should be a string");
                 }
 
+                // A MaxLength left at 0 sets no limit.
+                if (MaxLength > 0 && inputStr.Length > MaxLength)
+                {
+                    return new ValidationResult(false, "input value is too long");
+                }
+
                 return ValidationResult.ValidResult;
             }
         }
@@ -828,8 +850,6 @@ namespace DormeBex
             if (!Regex.IsMatch(srcpath, "^.+\\.xml"))
                 return false;
 
-            // For a culture like "ja-JP" this gives the neutral "ja".
-            string lang = Thread.CurrentThread.CurrentUICulture.Parent.Name;
             PList plist = new PList();
             try
             {
@@ -851,11 +871,19 @@ namespace DormeBex
             if(!Regex.IsMatch(plist["FormatVersion"], "^3\\..*"))
                 return false;
 
+            // A definition without media, or with a non-numeric media key, is a load error.
+            if (!plist.ContainsKey("MediaDefinition"))
+                return false;
             dynamic mediaDefinition = plist["MediaDefinition"];
             foreach (string mediacell in mediaDefinition.Keys)
             {
+                // For a culture like "ja-JP" this gives the neutral "ja", tried afresh for each
+                // entry.
+                string lang = Thread.CurrentThread.CurrentUICulture.Parent.Name;
                 dynamic media = mediaDefinition[mediacell];
-                int firmid = int.Parse(mediacell);
+                int firmid;
+                if (!int.TryParse(mediacell, out firmid))
+                    return false;
                 int uinum = -1;
                 if (media.ContainsKey("UINumber"))
                     uinum = media["UINumber"];
@@ -886,8 +914,7 @@ namespace DormeBex
                     if (!lmedia.ContainsKey(lang))
                     {
                         // The fallback is the app culture with '-' turned into '_', so "zh-CN"
-                        // becomes "zh_CN", then "en". lang is not reset, so a fallback chosen for
-                        // one entry is kept for the entries after it.
+                        // becomes "zh_CN", then "en".
                         lang = App.Current.Culture.Name;
                         lang = lang.Replace('-', '_');
                         if (!lmedia.ContainsKey(lang))
