@@ -711,7 +711,7 @@ namespace CustomMediaTool3
         private void SelectClear()
         {
             // 選択出力情報
-            var list = AllMedias
+            AllMedias
                        .Where(m => !m.IsBaseMedia)
                        .Select(x => x.IsEnabled = false)
                        .ToList<bool>();
@@ -747,8 +747,8 @@ namespace CustomMediaTool3
             var initialfilename = DeviceID.Replace("Series", "");
             initialfilename = initialfilename + "-" + DateTime.Now.ToString("yyyyMMdd_HHmm") + ".paper";
 
-            var MyDocPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            var destfilepath = App.Current.SelectSaveFile(null, MyDocPath, Properties.Resources.Str_Com_CMFileFilter, initialfilename, null);
+            var DesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            var destfilepath = App.Current.SelectSaveFile(null, DesktopPath, Properties.Resources.Str_Com_CMFileFilter, initialfilename, null);
             if (destfilepath == null)
             {
                 return;
@@ -1076,7 +1076,7 @@ namespace CustomMediaTool3
             string name = (parameter[1] == System.Windows.DependencyProperty.UnsetValue ? media.Name : (string)parameter[1]);
             // A slider value arrives as a double and is truncated to an int to become the Normal
             // ink duty.
-            int? commonchage = (parameter[2] == System.Windows.DependencyProperty.UnsetValue ? media.InkDuty.ElementAtOrDefault(1) : (int)(double)parameter[2]);
+            int? normalDuty = (parameter[2] == System.Windows.DependencyProperty.UnsetValue ? media.InkDuty.ElementAtOrDefault(1) : (int)(double)parameter[2]);
 
             // UserMediaの登録制限
             if (AllMedias.Count(x => x.MediaType == MediaType.UserMedia) >= App.Current.UserDefinePaperMax)
@@ -1088,36 +1088,36 @@ namespace CustomMediaTool3
             {
                 return;
             }
-            MediaInfo removeitem = (MediaInfo)media.Clone();
+            MediaInfo newMedia = (MediaInfo)media.Clone();
             // The copy gets the next free UINumber. Its FirmID continues after the highest
             // existing FirmID, or starts at UserMediaIDMin if every FirmID is below that range.
             // For example, with UserMediaIDMin 200 and a highest FirmID of 150, the new ID is 200.
             var maxUINumber = AllMedias.OrderByDescending(i => i.UINumber).FirstOrDefault();
-            var removed = maxUINumber.UINumber + 1;
+            var newUINumber = maxUINumber.UINumber + 1;
             MediaInfo maxfirm = AllMedias.OrderByDescending(i => i.FirmID).FirstOrDefault();
-            var added = maxfirm.FirmID >= App.Current.UserMediaIDMin ? maxfirm.FirmID + 1 : App.Current.UserMediaIDMin;
+            var newFirmID = maxfirm.FirmID >= App.Current.UserMediaIDMin ? maxfirm.FirmID + 1 : App.Current.UserMediaIDMin;
             // IDs are never reused. Once the highest FirmID reaches the range maximum, no more can
             // be added, even if earlier IDs are free.
-            if (added > App.Current.UserMediaIDMax)
+            if (newFirmID > App.Current.UserMediaIDMax)
             {
                 MessageBox.Show(string.Format(CustomMediaTool3.Properties.Resources.Str_Msg_ErrorAddMedia, App.Current.UserDefinePaperMax), App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            removeitem.BaseMediaID = media.BaseMediaID;
-            removeitem.FirmID = added;
-            removeitem.UINumber = removed;
+            newMedia.BaseMediaID = media.BaseMediaID;
+            newMedia.FirmID = newFirmID;
+            newMedia.UINumber = newUINumber;
             // A base medium that Apply left without ink duty gives the copy 0, 0, 0 first, as a
             // loaded medium without InkDuty gets.
-            if (removeitem.InkDuty.Count == 0)
+            if (newMedia.InkDuty.Count == 0)
             {
-                removeitem.InkDuty.AddRange(new int?[] { 0, 0, 0 });
+                newMedia.InkDuty.AddRange(new int?[] { 0, 0, 0 });
             }
-            removeitem.InkDuty[1] = commonchage;
-            removeitem.Name = name;
-            removeitem.IsEnabled = true;
-            removeitem.MediaType = MediaType.UserMedia;
-            removeitem.IsUserEdit = true;
-            allMedias.Add(removeitem);
+            newMedia.InkDuty[1] = normalDuty;
+            newMedia.Name = name;
+            newMedia.IsEnabled = true;
+            newMedia.MediaType = MediaType.UserMedia;
+            newMedia.IsUserEdit = true;
+            allMedias.Add(newMedia);
             this.UserMedaNum++;
         }
 
@@ -1138,11 +1138,11 @@ namespace CustomMediaTool3
             {
                 return;
             }
-            MediaInfo removeitem = (MediaInfo)media.Clone();
+            MediaInfo newMedia = (MediaInfo)media.Clone();
 
             // Printer names, under the language key "prn", are cut to at most 11 characters; for
             // example a 15-character name keeps only its first 11.
-            foreach (var n in removeitem.NameList)
+            foreach (var n in newMedia.NameList)
             {
                 if (n.Lang == "prn")
                 {
@@ -1151,23 +1151,23 @@ namespace CustomMediaTool3
             }
 
             var maxUINumber = AllMedias.OrderByDescending(i => i.UINumber).FirstOrDefault();
-            var removed = maxUINumber.UINumber + 1;
+            var newUINumber = maxUINumber.UINumber + 1;
             MediaInfo maxfirm = AllMedias.OrderByDescending(i => i.FirmID).FirstOrDefault();
             // This uses the same ID rule as user media, applied to the local range. The copy's
             // BaseMediaID becomes the FirmID of the medium it was copied from.
-            var added = maxfirm.FirmID >= App.Current.LocalMediaIDMin ? maxfirm.FirmID + 1 : App.Current.LocalMediaIDMin;
-            if (added > App.Current.LocalMediaIDMax)
+            var newFirmID = maxfirm.FirmID >= App.Current.LocalMediaIDMin ? maxfirm.FirmID + 1 : App.Current.LocalMediaIDMin;
+            if (newFirmID > App.Current.LocalMediaIDMax)
             {
                 MessageBox.Show(string.Format(CustomMediaTool3.Properties.Resources.Str_Msg_ErrorAddMedia, App.Current.PaperDefineMax), App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            removeitem.BaseMediaID = removeitem.FirmID;
-            removeitem.FirmID = added;
-            removeitem.UINumber = removed;
-            removeitem.IsEnabled = true;
-            removeitem.MediaType = MediaType.LocalMedia;
-            removeitem.IsUserEdit = true;
-            allMedias.Add(removeitem);
+            newMedia.BaseMediaID = newMedia.FirmID;
+            newMedia.FirmID = newFirmID;
+            newMedia.UINumber = newUINumber;
+            newMedia.IsEnabled = true;
+            newMedia.MediaType = MediaType.LocalMedia;
+            newMedia.IsUserEdit = true;
+            allMedias.Add(newMedia);
             this.UserMedaNum++;
         }
 
@@ -1560,10 +1560,10 @@ namespace CustomMediaTool3
             {
                 return false;
             }
-            var datagrid = new DispatchObservableCollection<MediaInfo>();
+            var medialist = new DispatchObservableCollection<MediaInfo>();
             Header header = new Header();
 
-            if (!this.LoadMediaList(openPath + this.PaperDefinitionFileName, ref datagrid, ref header))
+            if (!this.LoadMediaList(openPath + this.PaperDefinitionFileName, ref medialist, ref header))
             {
                 return false;
             }
@@ -1613,7 +1613,7 @@ namespace CustomMediaTool3
             this.FormatVersions = formatversions;
             this.DeviceID = header.DeviceID;
             allMedias.Clear();
-            foreach (MediaInfo media in datagrid)
+            foreach (MediaInfo media in medialist)
             {
                 media.IccProfilePath = media.IccProfilePath.Replace(openPath, this.TempPath);
                 allMedias.Add(media);

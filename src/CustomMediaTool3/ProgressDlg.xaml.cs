@@ -127,7 +127,7 @@ namespace CustomMediaTool3
                 escaped_arg_list.Add(EncodeCommandLineValue(i));
             }
             // The encoded arguments are joined with single spaces.
-            AsyncProcTest2(cmd, string.Join(" ", escaped_arg_list));
+            StartProcess(cmd, string.Join(" ", escaped_arg_list));
         }
 
         private string EncodeCommandLineValue(string value)
@@ -151,7 +151,7 @@ namespace CustomMediaTool3
             return value;
         }
 
-        void AsyncProcTest2(string cmd, string arg)
+        void StartProcess(string cmd, string arg)
         {
             if (System.IO.File.Exists(cmd))
             {
