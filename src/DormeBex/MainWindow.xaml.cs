@@ -298,8 +298,7 @@ namespace DormeBex
                 MessageBox.Show(this, Properties.Resources.Str_Msg_ErrorLoadCustomMedia, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            int max = PaperDefineMaxNum;
-            string msg = string.Format(Properties.Resources.Str_Msg_ResultLoadCustomMedia, max);
+            string msg = string.Format(Properties.Resources.Str_Msg_ResultLoadCustomMedia, PaperDefineMaxNum);
             MessageBox.Show(this, msg, App.Current.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
@@ -398,12 +397,12 @@ namespace DormeBex
             }
 
             // check & get tree last index
-            var betws = new ObservableCollection<MediaInfo>(userlist.Where(n => n.IsEnabled));
+            var enabledMedias = new ObservableCollection<MediaInfo>(userlist.Where(n => n.IsEnabled));
             // Enabled entries are numbered in list order, starting one above the highest base
             // UINumber. If base entries reach 12, three enabled entries get 13, 14 and 15.
             // Disabled entries are not written back at all.
             int lastUINum = maxUINum + 1;
-            foreach (var media in betws)
+            foreach (var media in enabledMedias)
             {
                 // Keys are FirmIDs formatted with at least two digits: 5 becomes "05" and 880
                 // stays "880". This must match the key format in MediaDefinition.
@@ -573,7 +572,9 @@ namespace DormeBex
 
             this.IsEnabled = true;
             Close();
-        }        private void btnExit_Click(object sender, RoutedEventArgs e)
+        }
+
+        private void btnExit_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
@@ -728,7 +729,7 @@ namespace DormeBex
         {
             // Select is lazy, and ToList forces it to run. This unchecks every entry but keeps
             // them all in the list.
-            var plist = DisplayMedias.Select(x => x.IsEnabled = false).ToList();
+            DisplayMedias.Select(x => x.IsEnabled = false).ToList();
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -875,14 +876,14 @@ namespace DormeBex
             if (!plist.ContainsKey("MediaDefinition"))
                 return false;
             dynamic mediaDefinition = plist["MediaDefinition"];
-            foreach (string mediacell in mediaDefinition.Keys)
+            foreach (string key in mediaDefinition.Keys)
             {
                 // For a culture like "ja-JP" this gives the neutral "ja", tried afresh for each
                 // entry.
                 string lang = Thread.CurrentThread.CurrentUICulture.Parent.Name;
-                dynamic media = mediaDefinition[mediacell];
+                dynamic media = mediaDefinition[key];
                 int firmid;
-                if (!int.TryParse(mediacell, out firmid))
+                if (!int.TryParse(key, out firmid))
                     return false;
                 int uinum = -1;
                 if (media.ContainsKey("UINumber"))
@@ -894,14 +895,14 @@ namespace DormeBex
                     type = MediaType.UserMedia;
                 else
                     type = MediaType.LocalMedia;
-                string baseid = media.ContainsKey("BaseMediaID") ? media["BaseMediaID"] : mediacell;
-                bool check = true;
+                string baseid = media.ContainsKey("BaseMediaID") ? media["BaseMediaID"] : key;
+                bool isEnabled = true;
 
                 // Non-base entries without a UINumber are left out of the list. Base entries
                 // without one keep -1 and sort first.
                 if (type != MediaType.BaseMedia && uinum < 0)
                 {
-                     check = false;
+                     isEnabled = false;
                 }
                 else
                 {
@@ -946,8 +947,8 @@ namespace DormeBex
 
                     medialist.Add(new MediaInfo
                     {
-                        FirmID = int.Parse(mediacell),
-                        IsEnabled = check,
+                        FirmID = int.Parse(key),
+                        IsEnabled = isEnabled,
                         Name = name,
                         MediaType = type,
                         BaseMediaID = int.Parse(baseid),
